@@ -1095,7 +1095,7 @@ namespace AudioCalculatorApp
             if (_pianoEngine!.Sf2Loaded)
             {
                 foreach (var p in _pianoEngine.Sf2PresetList)
-                    this.cboProgram.Items.Add($"{p.ProgramNumber}: {p.Name}");
+                    this.cboProgram.Items.Add($"{p.Patch}: {p.Name}");
             }
             else
             {
@@ -1123,7 +1123,7 @@ namespace AudioCalculatorApp
             {
                 // SF2: 使用真实的 program number
                 var preset = _pianoEngine.Sf2PresetList[this.cboProgram.SelectedIndex];
-                _pianoEngine.SetProgram(preset.ProgramNumber);
+                _pianoEngine.SetProgram(preset.Patch);
             }
             else
             {
