@@ -1157,9 +1157,9 @@ namespace AudioCalculatorApp
                 this.btnPianoMode!.Text = "关闭钢琴 (F8)";
                 UpdatePianoOctaveDisplay();
                 this.cboProgram!.SelectedIndex = Math.Min(_pianoEngine!.CurrentProgram, Math.Max(0, this.cboProgram.Items.Count - 1));
-                // Focus moves to a non-TextBox control so that OnKeyDown treats letter keys as
-                // piano keys.
-                this.treeResults!.Focus(); // 确保键盘事件能捕获
+                // Focus moves to a visible non-TextBox control of the piano panel so that
+                // OnKeyDown treats letter keys as piano keys.
+                this.btnPianoMode!.Focus(); // 确保键盘事件能捕获
                 Announce("钢琴模式已开启");
             }
             else
