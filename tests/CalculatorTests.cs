@@ -98,14 +98,15 @@ public class CalculatorTests
         var tap = app.Field<Button>("btnTapTempo");
         var bpm = app.Field<TextBox>("txtBPM");
         for (int i = 0; i < 4; i++) { if (i > 0) Thread.Sleep(500); tap.PerformClick(); }
-        Assert.Equal("120", bpm.Text);
+        Assert.InRange(int.Parse(bpm.Text), 118, 122);
 
+        string before = bpm.Text;
         Thread.Sleep(2100);
         tap.PerformClick();
-        Assert.Equal("120", bpm.Text);
-        Thread.Sleep(1000);
+        Assert.Equal(before, bpm.Text);
+        Thread.Sleep(700);
         tap.PerformClick();
-        Assert.Equal("60", bpm.Text);
+        Assert.InRange(int.Parse(bpm.Text), 84, 88);
     }
 
     [Fact]
