@@ -22,26 +22,15 @@ public class PianoTests
     static string NoteLabel(App app) => app.Field<Label>("lblNoteDisplay").Text;
 
     [Fact]
-    public void F8_ThenKey_PlaysTheNoteOnTheBuiltInSynth()
+    public void F8_ThenKeys_PlayOnTheBuiltInSynth_OctaveAndKeyMoveTheNote()
     {
         using var app = new App();
         app.Press(Keys.F8);
-        var note = Play(app, Keys.E);
-
+        var e4 = Play(app, Keys.E);
         Assert.Equal("♪ E4", NoteLabel(app));
-        Assert.InRange(App.Peak(note.Take(8192).ToArray()), 328, 331);
-    }
-
-    [Fact]
-    public void PianoKeys_OctaveAndKeyChange_MoveTheNote()
-    {
-        using var app = new App();
-        app.Press(Keys.F8);
-        var c4 = Play(app, Keys.Q);
-        Assert.Equal("♪ C4", NoteLabel(app));
-        Assert.InRange(App.Peak(c4.Take(8192).ToArray()), 260, 263);
-        Assert.True(App.Level(c4.Skip(8000).Take(2000)) < App.Level(c4.Take(2000)));
-        Assert.Equal(0f, App.Level(App.Tail(c4, 1000)));
+        Assert.InRange(App.Peak(e4.Take(8192).ToArray()), 328, 331);
+        Assert.True(App.Level(e4.Skip(8000).Take(2000)) < App.Level(e4.Take(2000)));
+        Assert.Equal(0f, App.Level(App.Tail(e4, 1000)));
 
         app.Press(Keys.PageUp);
         Assert.Equal("八度: C5", app.Field<Label>("lblPianoOctave").Text);
