@@ -1102,8 +1102,10 @@ namespace AudioCalculatorApp
                 this.cboProgram.Items.AddRange(GmProgramNames);
             }
 
+            // With a SoundFont the current program is found by its preset's own program number,
+            // which can differ from the preset's position in the list.
             if (this.cboProgram.Items.Count > 0)
-                this.cboProgram.SelectedIndex = Math.Min(_pianoEngine.CurrentProgram, this.cboProgram.Items.Count - 1);
+                this.cboProgram.SelectedIndex = _pianoEngine.Sf2Loaded ? this.cboProgram.Items.IndexOf(_pianoEngine.GetCurrentProgramName()) : Math.Min(_pianoEngine.CurrentProgram, this.cboProgram.Items.Count - 1);
             this.cboProgram.SelectedIndexChanged += CboProgram_SelectedIndexChanged;
         }
 
@@ -1156,8 +1158,8 @@ namespace AudioCalculatorApp
             {
                 this.btnPianoMode!.Text = "关闭钢琴 (F8)";
                 UpdatePianoOctaveDisplay();
-                this.cboProgram!.SelectedIndex = Math.Min(_pianoEngine!.CurrentProgram, Math.Max(0, this.cboProgram.Items.Count - 1));
-                // Focus moves to a visible non-TextBox control of the piano panel so that
+                this.cboProgram!.SelectedIndex = _pianoEngine.Sf2Loaded ? this.cboProgram.Items.IndexOf(_pianoEngine.GetCurrentProgramName()) : Math.Min(_pianoEngine!.CurrentProgram, Math.Max(0, this.cboProgram.Items.Count - 1));
+                // Focus moves to the mode button, a visible non-TextBox control, so that
                 // OnKeyDown treats letter keys as piano keys.
                 this.btnPianoMode!.Focus(); // 确保键盘事件能捕获
                 Announce("钢琴模式已开启");
@@ -1204,10 +1206,11 @@ namespace AudioCalculatorApp
                 var sb = new StringBuilder();
                 // The settings are stored as key=value lines. midiOut is a position in the
                 // filtered dropdown, mapped through _midiOutDeviceIndices, and not a device
-                // number.
+                // number. program is the program number, which LoadPianoSettings selects in the GM
+                // list before the SoundFont is loaded again.
                 sb.AppendLine("midiOut=" + this.cboMidiDevice!.SelectedIndex);
                 sb.AppendLine("midiIn=" + this.cboMidiIn!.SelectedIndex);
-                sb.AppendLine("program=" + this.cboProgram!.SelectedIndex);
+                sb.AppendLine("program=" + (_pianoEngine?.CurrentProgram ?? 0));
                 sb.AppendLine("key=" + this.cboKey!.SelectedIndex);
                 sb.AppendLine("octave=" + (_pianoEngine?.BaseOctave ?? 4));
                 sb.AppendLine("advanced=" + (_advancedMode ? "1" : "0"));
@@ -1721,7 +1724,6 @@ namespace AudioCalculatorApp
             // 
             // pianoPanel
             // 
-            this.pianoPanel.Controls.Add(this.btnPianoMode);
             this.pianoPanel.Controls.Add(this.lblPianoHint);
             this.pianoPanel.Controls.Add(this.cboMidiDevice);
             this.pianoPanel.Controls.Add(this.btnLoadSf2);
@@ -1869,6 +1871,7 @@ namespace AudioCalculatorApp
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(984, 661);
+            this.Controls.Add(this.btnPianoMode);
             this.Controls.Add(this.splitContainer);
             this.Controls.Add(this.pianoPanel);
             this.Controls.Add(this.tonePanel);

@@ -58,6 +58,7 @@ namespace AudioCalculatorApp
         private MidiIn _midiIn;
         private readonly Dictionary<Keys, PianoVoice> _activeVoicesDict = new Dictionary<Keys, PianoVoice>();
         private readonly Dictionary<Keys, int> _activeMidiNotes = new Dictionary<Keys, int>();
+        private readonly Dictionary<int, PianoVoice> _midiInVoices = new Dictionary<int, PianoVoice>();
         private bool _isEnabled = false;
         private bool _disposed = false;
         #endregion
@@ -237,8 +238,9 @@ namespace AudioCalculatorApp
         }
 
         /// <summary>
-        /// Notes from an external MIDI keyboard are not recorded in the active-note maps.
-        /// AllNotesOff reaches them only through the SF2 NoteOffAll or the voices' own envelopes.
+        /// Notes from an external MIDI keyboard are not recorded in the per-key maps. Built-in
+        /// voices are kept by note number in _midiInVoices, so a note-off or AllNotesOff releases
+        /// them; AllNotesOff reaches SF2 notes through NoteOffAll.
         /// </summary>
         private void HandleMidiNoteOn(int note, int velocity)
         {
@@ -248,17 +250,22 @@ namespace AudioCalculatorApp
             }
             else if (_synthesizer != null)
             {
-                lock (_synthLock) { _synthesizer.NoteOn(_midiChannel, note, velocity); }
+                lock (_synthLock) { _synthesizer?.NoteOn(_midiChannel, note, velocity); }
             }
             else
             {
-                // Each MIDI note-on adds a new voice that no note-off releases. The voice ends
-                // when its envelope finishes.
+                // Each MIDI note-on adds a new voice, kept by note number until its note-off
+                // releases it. A repeated note-on releases the voice it replaces.
                 int sr = _mixer.WaveFormat.SampleRate;
                 // Equal temperament tuned to A4 = note 69 = 440 Hz. Note 60 gives 440*2^(-9/12),
                 // about 261.6 Hz.
                 double freq = 440.0 * Math.Pow(2, (note - 69) / 12.0);
                 var voice = new PianoVoice(freq, velocity, sr);
+                lock (_midiInVoices)
+                {
+                    if (_midiInVoices.TryGetValue(note, out var old)) old.Release();
+                    _midiInVoices[note] = voice;
+                }
                 _mixer.AddMixerInput(voice);
             }
         }
@@ -271,7 +278,14 @@ namespace AudioCalculatorApp
             }
             else if (_synthesizer != null)
             {
-                lock (_synthLock) { _synthesizer.NoteOff(_midiChannel, note); }
+                lock (_synthLock) { _synthesizer?.NoteOff(_midiChannel, note); }
+            }
+            else
+            {
+                lock (_midiInVoices)
+                {
+                    if (_midiInVoices.TryGetValue(note, out var voice)) { voice.Release(); _midiInVoices.Remove(note); }
+                }
             }
         }
         #endregion
@@ -440,6 +454,11 @@ namespace AudioCalculatorApp
             // 内置合成
             foreach (var kv in _activeVoicesDict.ToArray()) kv.Value.Release();
             _activeVoicesDict.Clear();
+            lock (_midiInVoices)
+            {
+                foreach (var voice in _midiInVoices.Values) voice.Release();
+                _midiInVoices.Clear();
+            }
         }
 
         /// <summary>判断按键是否属于钢琴键位</summary>

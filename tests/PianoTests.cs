@@ -64,15 +64,22 @@ public class PianoTests
         File.WriteAllLines(input, new[] { "90 43 50", "80 43 00" });
         Environment.SetEnvironmentVariable("WINMM_MIDI_IN_FILE", input);
         using var app = new App();
-        app.Press(Keys.F8);
+        var pianoMode = app.Field<Button>("btnPianoMode");
+        Assert.True(pianoMode.Visible);
+        pianoMode.PerformClick();
         var detect = app.Field<Button>("btnDetectRhythm");
         detect.PerformClick();
+        long mark = app.SoundMark;
         app.Field<ComboBox>("cboMidiIn").SelectedIndex = 1;
 
         Assert.True(App.WaitFor(() => NoteLabel(app) == "♪ G4"));
         Assert.Equal(1, app.Field<RhythmAnalyzer>("_rhythmAnalyzer").NoteCount);
         var dialog = App.Dialog(() => detect.PerformClick());
         Assert.Contains("（1 个）", dialog.Text);
+        App.Pump(600);
+        var played = app.Played(mark);
+        Assert.True(App.Level(played) > 0.01f);
+        Assert.Equal(0f, App.Level(App.Tail(played, 4410)));
         File.Delete(input);
     }
 
@@ -93,6 +100,35 @@ public class PianoTests
         int drumKit = presets.Count - 1;
         programs.SelectedIndex = drumKit;
         Assert.Equal(presets[drumKit].Patch, engine.CurrentProgram);
+    }
+
+    [Fact]
+    public void SoundFont_PositionsOtherThanPrograms_KeepTheChosenPreset_ThroughPianoModeAndRestart()
+    {
+        // TimGM6mb with its odd bank-0 programs moved to bank 1: list position 1 is program 2.
+        var bytes = File.ReadAllBytes("/usr/share/sounds/sf2/TimGM6mb.sf2");
+        int phdr = System.Text.Encoding.ASCII.GetString(bytes).IndexOf("phdr");
+        for (int at = phdr + 8; at < phdr + 8 + BitConverter.ToInt32(bytes, phdr + 4) - 38; at += 38)
+            if (BitConverter.ToUInt16(bytes, at + 22) == 0 && BitConverter.ToUInt16(bytes, at + 20) % 2 == 1) bytes[at + 22] = 1;
+        string soundFont = Path.GetTempFileName();
+        File.WriteAllBytes(soundFont, bytes);
+        File.WriteAllText(App.SettingsFile, "sf2=" + soundFont + "\n");
+
+        for (int start = 0; start < 2; start++)
+        {
+            using var app = new App(fresh: false);
+            var engine = app.Field<PianoEngine>("_pianoEngine");
+            var programs = app.Field<ComboBox>("cboProgram");
+            Assert.True(App.WaitFor(() => engine.Sf2Loaded, 15000));
+            app.Press(Keys.F8);
+            if (start == 0) programs.SelectedIndex = 1;
+            app.Press(Keys.F8);
+            app.Press(Keys.F8);
+
+            Assert.Equal(2, engine.CurrentProgram);
+            Assert.Equal("2: Piano 3", programs.SelectedItem);
+        }
+        File.Delete(soundFont);
     }
 
     [Fact]
