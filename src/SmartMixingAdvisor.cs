@@ -29,16 +29,16 @@ namespace AudioCalculatorApp
             double beatMs = 60000.0 / bpm;
             // These are fixed fractions and multiples of one beat, and the printed labels further
             // down rely on these exact ratios. At 120 bpm they come to 250 (beat/2), 125 (beat/4),
-            // 62.5 (beat/8), 375 (noteDotted8Ms × 1.5) and 750 (beat × 1.5) ms.
-            double noteDotted8Ms = beatMs / 2.0;
-            double note8Ms = beatMs / 4.0;
-            double note16Ms = beatMs / 8.0;
-            double note8Ms_2_3 = noteDotted8Ms * 1.5;
-            double noteDotted16Ms = beatMs * 1.5;
+            // 62.5 (beat/8), 375 (note8Ms × 1.5) and 750 (beat × 1.5) ms.
+            double note8Ms = beatMs / 2.0;
+            double note16Ms = beatMs / 4.0;
+            double note32Ms = beatMs / 8.0;
+            double noteDotted8Ms = note8Ms * 1.5;
+            double noteDotted4Ms = beatMs * 1.5;
 
             // The shared pre-delay value is one eighth of a beat, rounded to 0.1 ms. At 120 bpm
             // this is 62.5 ms.
-            double precomplete = Math.Round(note16Ms, 1);
+            double preDelayMs = Math.Round(note32Ms, 1);
             // Bar, half-bar and two-bar lengths in seconds, rounded to 0.01 s and assuming four
             // beats per bar. At 120 bpm these are 2.0, 1.0 and 4.0 s.
             double barSec = Math.Round((beatMs * 4) / 1000.0, 2);
@@ -66,9 +66,9 @@ namespace AudioCalculatorApp
                 sb.AppendLine("律动特征：节奏感几乎消融于空间之中，听众感知的不是“拍子”而是“气氛场”。");
                 sb.AppendLine($"空间计算：此极慢速度下，1小节长达 {barSec} 秒，空间感是绝对的主角。");
                 sb.AppendLine($"   - 推荐 Hall/Cathedral 类混响，衰减时间可设为 {slowRevTail} 秒甚至更长。");
-                sb.AppendLine($"   - 预延迟设为 {precomplete}ms，允许原始信号的瞬态清晰呈现后再融入空间。");
+                sb.AppendLine($"   - 预延迟设为 {preDelayMs}ms，允许原始信号的瞬态清晰呈现后再融入空间。");
                 sb.AppendLine("   - 延迟效果推荐使用带有大量反馈（Feedback 60-80%）的 Ping-Pong Delay，");
-                sb.AppendLine($"     时间同步至 {Math.Round(noteDotted16Ms, 1)}ms（附点四分音符），营造漂浮感。");
+                sb.AppendLine($"     时间同步至 {Math.Round(noteDotted4Ms, 1)}ms（附点四分音符），营造漂浮感。");
                 sb.AppendLine("音色塑造：");
                 sb.AppendLine("   - Pad 类合成器可大量使用 Chorus + Phaser 增加运动感。");
                 sb.AppendLine("   - 原声乐器（如大提琴、笛子）适合搭配 Convolution Reverb（卷积混响），");
@@ -88,8 +88,8 @@ namespace AudioCalculatorApp
                 sb.AppendLine("律动特征：节奏缓慢悠长，每一拍都有充分的“呼吸空间”。");
                 sb.AppendLine($"空间计算：此速度下空间感至关重要。1小节 = {barSec} 秒。");
                 sb.AppendLine($"   - 推荐 Hall 混响衰减时间 {barSec} 秒左右。");
-                sb.AppendLine($"   - 预延迟严格设为 {precomplete}ms，确保干声瞬态优先到达听众耳朵。");
-                sb.AppendLine($"   - 延迟效果推荐 {Math.Round(note8Ms_2_3, 1)}ms（附点八分音符）的 Tape Delay，");
+                sb.AppendLine($"   - 预延迟严格设为 {preDelayMs}ms，确保干声瞬态优先到达听众耳朵。");
+                sb.AppendLine($"   - 延迟效果推荐 {Math.Round(noteDotted8Ms, 1)}ms（附点八分音符）的 Tape Delay，");
                 sb.AppendLine("     带有轻微的磁带饱和（Tape Saturation）和颤动（Wow & Flutter）。");
                 sb.AppendLine("   - 对于管弦乐编制：透明度 (Transparency) 是关键。尽量使用同一个卷积混响");
                 sb.AppendLine("     空间采样发送给所有乐器，营造“同一厅堂”的真实感。");
@@ -112,12 +112,12 @@ namespace AudioCalculatorApp
                 sb.AppendLine("母带目标：-9 到 -11 LUFS (强调人声与底鼓的重量感，低频需要物理性冲击)。");
                 sb.AppendLine("律动特征：注重律动感（Groove），节奏在“懒散”与“推进”之间摇摆。");
                 sb.AppendLine("空间计算：");
-                sb.AppendLine($"   - 军鼓/Clap 延迟推荐 {Math.Round(noteDotted8Ms, 1)}ms（1/8 音符），");
+                sb.AppendLine($"   - 军鼓/Clap 延迟推荐 {Math.Round(note8Ms, 1)}ms（1/8 音符），");
                 sb.AppendLine("     产生黑人音乐特有的 Swing 律动回弹。");
-                sb.AppendLine($"   - 人声延迟推荐 {Math.Round(note8Ms_2_3, 1)}ms（附点八分音符），");
+                sb.AppendLine($"   - 人声延迟推荐 {Math.Round(noteDotted8Ms, 1)}ms（附点八分音符），");
                 sb.AppendLine("     搭配 Throw Delay（在特定乐句末尾手动自动化发送量）效果极佳。");
                 sb.AppendLine($"   - 混响衰减 {halfSec} 秒（短板混响/Plate），给人声增加厚度但不模糊。");
-                sb.AppendLine($"   - 预延迟 {precomplete}ms。");
+                sb.AppendLine($"   - 预延迟 {preDelayMs}ms。");
                 sb.AppendLine("低频策略（核心关注点）：");
                 sb.AppendLine("   - 808 贝斯的基频通常在 30-60Hz，泛音延伸至 100-200Hz。");
                 sb.AppendLine("   - 底鼓的重击感 (Punch) 通常在 60-100Hz，点击感 (Click) 在 3-5kHz。");
@@ -146,11 +146,11 @@ namespace AudioCalculatorApp
                 sb.AppendLine("母带目标：-8 到 -10 LUFS (商业流行标准，紧凑、有冲击力且声音密度高)。");
                 sb.AppendLine("律动特征：中等速度，几乎所有流行乐的“甜蜜地带”(Sweet Spot)。");
                 sb.AppendLine("空间计算：要求人声“贴脸”，但又需要适度的空间感支撑。");
-                sb.AppendLine($"   - 混响预延迟(Pre-delay)严格设置为 {precomplete}ms，让瞬态通过。");
+                sb.AppendLine($"   - 混响预延迟(Pre-delay)严格设置为 {preDelayMs}ms，让瞬态通过。");
                 sb.AppendLine($"   - 人声主混响推荐 Plate 类型，衰减 {halfSec} 秒。");
-                sb.AppendLine($"   - 人声延迟推荐 {Math.Round(note8Ms_2_3, 1)}ms（附点八分音符），");
+                sb.AppendLine($"   - 人声延迟推荐 {Math.Round(noteDotted8Ms, 1)}ms（附点八分音符），");
                 sb.AppendLine("     混合极低音量 (-18dB 以下) 做“隐性空间”(Hidden Depth)。");
-                sb.AppendLine($"   - 吉他/键盘延迟推荐 {Math.Round(noteDotted8Ms, 1)}ms（八分音符），");
+                sb.AppendLine($"   - 吉他/键盘延迟推荐 {Math.Round(note8Ms, 1)}ms（八分音符），");
                 sb.AppendLine("     搭配 LCR 声像可以营造极宽的声场。");
                 sb.AppendLine("人声链路（Pop 标准实践）：");
                 sb.AppendLine("   1. Gain Staging → 2. 减法 EQ (低切 + 除浑浊) → 3. 1176 快速削峰 (3-5dB)");
@@ -182,10 +182,10 @@ namespace AudioCalculatorApp
                 sb.AppendLine("空间计算：");
                 sb.AppendLine("   - 侧链（Sidechain/Ducking）是灵魂——不仅是贝斯，合成器 Pad、");
                 sb.AppendLine("     甚至混响尾音都需要被底鼓触发侧链产生泵吸（Pumping）感。");
-                sb.AppendLine($"   - 延迟严格同步：{Math.Round(noteDotted8Ms, 1)}ms（1/8 音符）或");
-                sb.AppendLine($"     {Math.Round(note8Ms_2_3, 1)}ms（附点八分音符）。");
+                sb.AppendLine($"   - 延迟严格同步：{Math.Round(note8Ms, 1)}ms（1/8 音符）或");
+                sb.AppendLine($"     {Math.Round(noteDotted8Ms, 1)}ms（附点八分音符）。");
                 sb.AppendLine($"   - 混响衰减严格控制在 {halfSec} 秒以内，避免与下一个底鼓碰撞。");
-                sb.AppendLine($"   - 预延迟 {precomplete}ms，同时在混响返回轨上挂载侧链压缩（以底鼓为触发源），");
+                sb.AppendLine($"   - 预延迟 {preDelayMs}ms，同时在混响返回轨上挂载侧链压缩（以底鼓为触发源），");
                 sb.AppendLine("     让混响尾音在底鼓击打时“让路”。");
                 sb.AppendLine("低频工程（核心区域）：");
                 sb.AppendLine("   - House/EDM 的底鼓通常是精心设计的多层采样：Sub 层 (30-60Hz) +");
@@ -214,12 +214,12 @@ namespace AudioCalculatorApp
                 sb.AppendLine("母带目标：-5 到 -7 LUFS (极致压缩，声墙级密度)。");
                 sb.AppendLine("律动特征：断拍 (Breakbeat) 或极速四四拍，鼓组是绝对的焦点。");
                 sb.AppendLine("空间计算：所有效果器时间必须极短——");
-                sb.AppendLine($"   - 延迟推荐 {Math.Round(note8Ms, 1)}ms（1/16 音符）或更短。");
+                sb.AppendLine($"   - 延迟推荐 {Math.Round(note16Ms, 1)}ms（1/16 音符）或更短。");
                 sb.AppendLine($"   - 混响衰减不超过 {halfSec} 秒，且类型仅限 Room 或 Ambience。");
                 // The fast band halves the shared pre-delay. Math.Round uses banker's rounding by
                 // default, so at 160 bpm 23.4375 / 2 = 11.71875 gives 11.7. At 120 bpm 31.25 would
                 // give 31.2.
-                sb.AppendLine($"   - 预延迟 {Math.Round(precomplete / 2.0, 1)}ms（极短，几乎与干声同时到达）。");
+                sb.AppendLine($"   - 预延迟 {Math.Round(preDelayMs / 2.0, 1)}ms（极短，几乎与干声同时到达）。");
                 sb.AppendLine("压缩器行为（关键）：");
                 sb.AppendLine("   - 所有压缩器的释放时间（Release）必须极短（通常 < 50ms），");
                 sb.AppendLine("     确保在下一个音符到来前压缩器已完全复位。");
@@ -240,7 +240,7 @@ namespace AudioCalculatorApp
                 sb.AppendLine("母带目标：-4 到 -6 LUFS (接近数字天花板的极限响度)。");
                 sb.AppendLine("律动特征：纯粹的暴力美学，声音设计 (Sound Design) 重于传统混音理论。");
                 sb.AppendLine("空间计算：几乎不使用传统混响。如需要空间效果，");
-                sb.AppendLine($"   使用极短的卷积混响 (< 0.3s) 或纯延迟 ({Math.Round(note8Ms, 1)}ms)。");
+                sb.AppendLine($"   使用极短的卷积混响 (< 0.3s) 或纯延迟 ({Math.Round(note16Ms, 1)}ms)。");
                 sb.AppendLine("特殊注意：");
                 sb.AppendLine("   - 失真/Bitcrusher/Waveshaper 是核心工具而非“效果”。");
                 sb.AppendLine("   - 压缩器可能需要工作在“完全破坏”模式——即有意让压缩器产生失真。");
@@ -338,9 +338,9 @@ namespace AudioCalculatorApp
                 sb.AppendLine("空间处理：");
                 sb.AppendLine("  · 高亢嗓音与 Plate 混响是天作之合——");
                 sb.AppendLine("    Plate 的高频反射密度高，能完美包裹清亮人声。");
-                sb.AppendLine($"  · 衰减 {halfSec} 秒，预延迟 {precomplete}ms。");
+                sb.AppendLine($"  · 衰减 {halfSec} 秒，预延迟 {preDelayMs}ms。");
                 sb.AppendLine("  · 延迟可尝试 Stereo Delay（左右声道不同时间），");
-                sb.AppendLine($"    例如左 {Math.Round(noteDotted8Ms, 1)}ms / 右 {Math.Round(note8Ms_2_3, 1)}ms。");
+                sb.AppendLine($"    例如左 {Math.Round(note8Ms, 1)}ms / 右 {Math.Round(noteDotted8Ms, 1)}ms。");
                 sb.AppendLine("高级技巧：");
                 sb.AppendLine("  · 录音阶段使用 Neumann U87 或类似大震膜话筒时，");
                 sb.AppendLine("    可尝试偏轴录音 (Off-Axis Recording) 15-30度角，自然衰减刺耳频段。");
@@ -376,7 +376,7 @@ namespace AudioCalculatorApp
                 sb.AppendLine("空间处理（极其关键——空间塑造气声人声的“仙气”）：");
                 sb.AppendLine("  · 主混响：长尾音 Plate 混响（衰减 2-3 秒），");
                 sb.AppendLine("    混合比例可以比其他人声类型高得多（-9 到 -6dB 返回量）。");
-                sb.AppendLine($"  · 预延迟 {precomplete}ms。");
+                sb.AppendLine($"  · 预延迟 {preDelayMs}ms。");
                 sb.AppendLine("  · 辅助混响：搭配一个短 Room 混响 (0.5-0.8 秒) 做“近场空间”，");
                 sb.AppendLine("    与长 Plate 形成前后层次对比。");
                 sb.AppendLine($"  · 延迟：1/4 音符 ({Math.Round(beatMs, 1)}ms) Ping-Pong Delay，");
@@ -436,7 +436,7 @@ namespace AudioCalculatorApp
                 sb.AppendLine("空间处理：");
                 sb.AppendLine("  · 强力人声不需要太多混响——混响会削弱其“贴脸”的冲击感。");
                 sb.AppendLine($"  · 短 Room/Chamber ({halfSec} 秒)，极低发送量 (-18dB 以下)。");
-                sb.AppendLine($"  · 延迟优先于混响：{Math.Round(note8Ms_2_3, 1)}ms Throw Delay");
+                sb.AppendLine($"  · 延迟优先于混响：{Math.Round(noteDotted8Ms, 1)}ms Throw Delay");
                 sb.AppendLine("    （仅在特定乐句结尾手动打开发送），制造戏剧性回声效果。");
                 sb.AppendLine("高级技巧：");
                 sb.AppendLine("  · 自动化骑量 (Automation Riding)：这是强力嗓音混音中不可或缺的步骤。");
@@ -467,7 +467,7 @@ namespace AudioCalculatorApp
                 sb.AppendLine("    比其他类型更大，压缩器无法完美处理所有情况。");
                 sb.AppendLine("空间处理：");
                 sb.AppendLine("  · 沙哑人声搭配 Tape Echo / 磁带延迟效果极佳。");
-                sb.AppendLine($"  · 推荐 {Math.Round(note8Ms_2_3, 1)}ms 的 Tape Delay（如 Waves J37），");
+                sb.AppendLine($"  · 推荐 {Math.Round(noteDotted8Ms, 1)}ms 的 Tape Delay（如 Waves J37），");
                 sb.AppendLine("    磁带的自然高频衰减和颤动 (Wow & Flutter) 与沙哑嗓音完美融合。");
                 sb.AppendLine("  · 混响可选用 Spring Reverb（弹簧混响）——带有独特的金属质感，");
                 sb.AppendLine("    与沙哑嗓音的“原始感”相得益彰。");
@@ -505,8 +505,8 @@ namespace AudioCalculatorApp
                 sb.AppendLine("     · 在上一步之后，提升所需的“临场感”(2-5kHz) 和“空气感”(10kHz+)。");
                 sb.AppendLine("     · 推荐使用带有模拟染色的 EQ (Neve 1073, Pultec EQP-1A)。");
                 sb.AppendLine("  7. 发送至空间效果总线");
-                sb.AppendLine($"     · Delay Bus: {Math.Round(note8Ms_2_3, 1)}ms 附点八分延迟。");
-                sb.AppendLine($"     · Reverb Bus: Plate 混响, 预延迟 {precomplete}ms,");
+                sb.AppendLine($"     · Delay Bus: {Math.Round(noteDotted8Ms, 1)}ms 附点八分延迟。");
+                sb.AppendLine($"     · Reverb Bus: Plate 混响, 预延迟 {preDelayMs}ms,");
                 sb.AppendLine($"       衰减 {halfSec} 秒, 混响前低切 300Hz。");
             }
 
@@ -621,11 +621,11 @@ namespace AudioCalculatorApp
             sb.AppendLine("  · 建议建立以下 FX 轨：");
             // The short reverb reuses the halved pre-delay from the fast band, and the long reverb
             // reuses the one-bar length. Changing the derivations above changes these lines too.
-            sb.AppendLine($"    - Short Reverb: Room/Ambience, 衰减 0.3-0.8s, 预延迟 {Math.Round(precomplete / 2.0, 1)}ms");
-            sb.AppendLine($"    - Main Reverb: Plate/Hall, 衰减 {halfSec}s, 预延迟 {precomplete}ms");
+            sb.AppendLine($"    - Short Reverb: Room/Ambience, 衰减 0.3-0.8s, 预延迟 {Math.Round(preDelayMs / 2.0, 1)}ms");
+            sb.AppendLine($"    - Main Reverb: Plate/Hall, 衰减 {halfSec}s, 预延迟 {preDelayMs}ms");
             sb.AppendLine($"    - Long Reverb: Hall/Cathedral, 衰减 {barSec}s (仅用于特殊效果)");
             sb.AppendLine("    - Short Delay: Slap-Back, 40-120ms, 反馈 0%");
-            sb.AppendLine($"    - Sync Delay: 附点八分音符, {Math.Round(note8Ms_2_3, 1)}ms, 反馈 20-40%");
+            sb.AppendLine($"    - Sync Delay: 附点八分音符, {Math.Round(noteDotted8Ms, 1)}ms, 反馈 20-40%");
             sb.AppendLine($"    - Ping-Pong Delay: 四分音符, {Math.Round(beatMs, 1)}ms, 反馈 30-50%");
             sb.AppendLine("  · 关键规则：在每个混响 Return 轨上放置 EQ，");
             sb.AppendLine("    低切 300Hz (避免低频浑浊)，高切 8-12kHz (避免高频刺耳)。");
