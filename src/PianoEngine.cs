@@ -641,7 +641,6 @@ namespace AudioCalculatorApp
 
             private float SynthSample()
             {
-                double p = _phase;
                 float res = 0;
                 double[] harm = { 1.0, .6, .35, .2, .12, .08, .05, .03 };
                 for (int h = 0; h < harm.Length; h++)
@@ -651,8 +650,8 @@ namespace AudioCalculatorApp
                     // 8 reach 16000 Hz, so all of them play.
                     if (freq > _sampleRate / 2.0) break;
                     // Higher harmonics decay faster: harmonic h falls by e^(-0.5h) per second.
-                    double halfLife = Math.Exp(-_samplePos*(h + 1) * 0.5 / _sampleRate);
-                    res += (float)(harm[h] * halfLife * Math.Sin(2 * Math.PI * freq * p / _sampleRate));
+                    double decay = Math.Exp(-_samplePos*(h + 1) * 0.5 / _sampleRate);
+                    res += (float)(harm[h] * decay * Math.Sin(2 * Math.PI * freq * _phase / _sampleRate));
                 }
                 _phase++;
                 return res;
