@@ -13,7 +13,7 @@ namespace AudioCalculatorApp
 {
     public class Form1 : Form
     {
-        // --- 新增：Win32 API 引用 (用于全局热键) ---
+        // --- Win32 API 引用 (用于全局热键) ---
         [DllImport("user32.dll")]
         private static extern bool RegisterHotKey(IntPtr hWnd, int id, int fsModifiers, int vk);
         [DllImport("user32.dll")]
@@ -28,7 +28,7 @@ namespace AudioCalculatorApp
         private const int WM_HOTKEY = 0x0312;
         private const int HOTKEY_ID = 9000;
 
-        // --- 新增：音频引擎核心 ---
+        // --- 音频引擎核心 ---
         private IWavePlayer? _waveOutDevice;
         private MixingSampleProvider? _mixer;
         private SignalGenerator? _signalGenerator;
@@ -157,7 +157,7 @@ namespace AudioCalculatorApp
             InitializeFrequencyCalculator();
             InitializeFunFeatures();
 
-            InitializePiano();  // 新增：初始化钢琴
+            InitializePiano();  // 初始化钢琴
 
             LoadStats();
 
@@ -554,21 +554,21 @@ namespace AudioCalculatorApp
             AddChildNode(rootCalc, "乐器压缩速查表");
 
             // 修音与频率子节点
-            var frqGroup = new TreeNode("修音参数") { Tag = "修音参数" };
-            var frqContent = new StringBuilder();
+            var retuneGroup = new TreeNode("修音参数") { Tag = "修音参数" };
+            var retuneContent = new StringBuilder();
             foreach (var key in new[] { "Retune Speed", "Flex Tune" })
             {
                 if (_resultData.ContainsKey(key))
                 {
                     // The Retune Speed value already carries its own label, so it is added without
                     // a "key: " prefix.
-                    if (key == "Retune Speed") frqContent.AppendLine(_resultData[key]);
-                    else frqContent.AppendLine(key + ": " + _resultData[key]);
+                    if (key == "Retune Speed") retuneContent.AppendLine(_resultData[key]);
+                    else retuneContent.AppendLine(key + ": " + _resultData[key]);
                 }
-                AddChildNode(frqGroup, key);
+                AddChildNode(retuneGroup, key);
             }
-            _resultData["修音参数"] = frqContent.ToString();
-            rootCalc.Nodes.Add(frqGroup);
+            _resultData["修音参数"] = retuneContent.ToString();
+            rootCalc.Nodes.Add(retuneGroup);
 
             var toneGroup = new TreeNode("频率与音高") { Tag = "频率与音高" };
             var toneContent = new StringBuilder();
@@ -1299,7 +1299,7 @@ namespace AudioCalculatorApp
             return $"{names[midiNote % 12]}{octave}";
         }
 
-        // --- 新增：调性检测 ---
+        // --- 调性检测 ---
 
         private void CboKey_SelectedIndexChanged(object? sender, EventArgs e)
         {
